@@ -34,5 +34,11 @@ namespace Watki.Testy
         {
             SprawdźUruchomienie("", 5 * Environment.ProcessorCount);
         }
+
+        [Fact]
+        public void StartZArgumentemWatkiLiczyPiWOsobnychWątkach()
+        {
+            SprawdźUruchomienie("watki", Environment.ProcessorCount);
+        }
     }
 }

@@ -58,6 +58,11 @@ namespace Watki
 
         static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "watki")
+            {
+                Main3(args);
+                return;
+            }
             int licznik = 5 * Environment.ProcessorCount;
             liczbyTrafień = new long[licznik];
 
@@ -110,7 +115,7 @@ namespace Watki
                 int indeks = (int)parametr;
 
                 int czas0 = Environment.TickCount;
-                double pi1 = obliczPi(1000000000L / Environment.ProcessorCount / 5L, out liczbyTrafień[indeks]);
+                double pi1 = obliczPi(1000000000L / liczbyTrafień.Length, out liczbyTrafień[indeks]);
                 lock (blokada)
                 {
                     pi += pi1;
