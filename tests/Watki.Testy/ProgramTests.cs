@@ -11,7 +11,7 @@ namespace Watki.Testy
     {
         static void SprawdźUruchomienie(string argumenty, int liczbaWątków)
         {
-            ProcessStartInfo info = new ProcessStartInfo("dotnet", "Thread.dll " + argumenty);
+            ProcessStartInfo info = new ProcessStartInfo("dotnet", "Watki.dll " + argumenty);
             info.WorkingDirectory = AppContext.BaseDirectory;
             info.RedirectStandardOutput = true;
             info.StandardOutputEncoding = Encoding.UTF8;
