@@ -73,12 +73,10 @@ namespace Watki
             {
                 ThreadPool.QueueUserWorkItem(startownik, i);
             }
-            bool czy = true;
             do
             {
                 Thread.Sleep(100);
-                czy = CzySąJeszczeJakieśDziałająceWątki();
-            } while (czy);
+            } while (CzySąJeszczeJakieśDziałająceWątki());
 
             long sumaTrafień = 0;
             for (int i = 0; i < licznik; i++)
